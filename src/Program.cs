@@ -2901,6 +2901,7 @@ namespace WptConvert
         // Main starting point
         static void Main(string[] args)
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Console.WriteLine(string.Format("{0} - Waypoint Merge/Split/Convert Tool - {1}", InternalName, InternalVersion));
 
             // Minimum number of parameters
