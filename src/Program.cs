@@ -1003,7 +1003,7 @@ namespace WptConvert
             {
                 if (str.Contains("Â") || str.Contains("Ã") || str.Contains("Å") || str.Contains("Æ") || str.Contains("Ë") || str.Contains("â"))
                 {
-                    Encoding defaultAnsi = Encoding.Default;
+                    Encoding defaultAnsi = Encoding.GetEncoding(1252);
                     Encoding utf8 = Encoding.UTF8;
                     str = utf8.GetString(defaultAnsi.GetBytes(str));
                 }
@@ -1679,7 +1679,7 @@ namespace WptConvert
                         // coordinates). It ends in a NUL that is trimmed below.
                         strname = rdr.ReadBytes((int)(countrec - (1 + 4 + 4 + 4)));
                         // Convert ansi to string
-                        Encoding winEncoding = Encoding.Default;
+                        Encoding winEncoding = Encoding.GetEncoding(1252);
                         Char[] winchars = new Char[winEncoding.GetCharCount(strname, 0, strname.Length)];
                         winEncoding.GetChars(strname, 0, strname.Length, winchars, 0);
                         outstr = new string(winchars);
@@ -2453,7 +2453,7 @@ namespace WptConvert
 
             Waypoint point;
             byte[] strname;
-            Encoding officialEncoding = Encoding.Default;
+            Encoding officialEncoding = Encoding.GetEncoding(1252);
 
             int count=0;
             // Length of the leading type-1 record: type byte plus five ints = 21. The first pass
