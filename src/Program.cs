@@ -1504,7 +1504,7 @@ namespace WptConvert
 
             if (!File.Exists( Filename ))
             {
-                ErrorStr = string.Format("File myfounds.gpx not found");
+                ErrorStr = string.Format("File {0} not found", Filename);
                 return (false);
             }
 
