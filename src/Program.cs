@@ -387,12 +387,12 @@ namespace WptConvert
             d = Math.Abs(val - degree);
             d = RoundFp(d * 60.0, 3);
             // Rounding can reach a full 60 minutes. For example, 51.999995 gives 59.9997, which
-            // rounds to 60.000. The full minute is carried into the degree, so the output reads
-            // 52° 00.000, not 51° 60.000.
+            // rounds to 60.000. The full minute is carried into the degree, away from zero, so the
+            // output reads 52° 00.000, not 51° 60.000, and -51.999995 gives -52° 00.000.
             if (d == 60.0)
             {
                 d = 0;
-                degree++;
+                degree += (val < 0) ? -1 : 1;
             }
             mi = (int)d;
             // Three digits of the decimal minutes. The +0.5 absorbs binary error, since 52.124 -

@@ -183,11 +183,12 @@ namespace WptConvert.Tests
         [Fact]
         public void Job11_WritesTxtCarryingAFullMinute()
         {
-            f.Write("a.gpx", Gpx(GC1, Wpt("W9", "51.999995", "4", "Geocache|Traditional Cache")));
+            f.Write("a.gpx", Gpx(GC1, Wpt("W9", "51.999995", "4", "Geocache|Traditional Cache"),
+                Wpt("W8", "-33.999995", "-4.999995", "Geocache|Traditional Cache")));
 
             f.Run("out.txt", "a.gpx");
 
-            Assert.Equal("N 51\u00b0 52.124 E 4\u00b0 29.523 ; GC1\nN 52\u00b0 00.000 E 4\u00b0 00.000 ; W9\n", f.Read("out.txt"));
+            Assert.Equal("N 51\u00b0 52.124 E 4\u00b0 29.523 ; GC1\nN 52\u00b0 00.000 E 4\u00b0 00.000 ; W9\nN -34\u00b0 00.000 E -5\u00b0 00.000 ; W8\n", f.Read("out.txt"));
         }
 
         [Fact]
