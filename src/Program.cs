@@ -532,9 +532,20 @@ namespace WptConvert
                                 VZ = 0;
                                 break;
                             default:
-                                // A number can only start in idle state. '-' is not numeric, so
-                                // southern and western values need the S, Z or W letter, not a
-                                // minus sign.
+                                // A number can only start in idle state. A '-' before it makes
+                                // the part being read negative, like S, Z or W, so the negative
+                                // values that ExportCsv and ExportTxt write read back.
+                                if (ch == '-')
+                                {
+                                    if (coordstate == STATE3.STATE3_NORTH)
+                                    {
+                                        ZoneNorth = true;
+                                    }
+                                    else
+                                    {
+                                        ZoneEast = true;
+                                    }
+                                }
                                 if (IsNumeric(ch))
                                 {
                                     // Start of coordinate string

@@ -92,23 +92,23 @@ namespace WptConvert.Tests
         [Fact]
         public void Job05_ReadsCsvLines()
         {
-            f.Write("a.csv", "4.49205,51.68817,\"W1\",\"A, comment\"\r\n5.1,52.2,\"W2\"\r\n");
+            f.Write("a.csv", "4.49205,51.68817,\"W1\",\"A, comment\"\r\n-5.1,-52.2,\"W2\"\r\n");
 
             f.Run("out.gpx", "a.csv");
 
             string gpx = f.Read("out.gpx");
             Assert.Contains("<wpt lat=\"51.688170000\" lon=\"4.492050000\">\n    <name>W1</name>\n    <desc>\"A, comment\"</desc>", gpx);
-            Assert.Contains("<wpt lat=\"52.200000000\" lon=\"5.100000000\">\n    <name>W2</name>\n  </wpt>", gpx);
+            Assert.Contains("<wpt lat=\"-52.200000000\" lon=\"-5.100000000\">\n    <name>W2</name>\n  </wpt>", gpx);
         }
 
         [Fact]
         public void Job06_ReadsTxtCoordinatesInEveryForm()
         {
-            f.Write("a.txt", "N 51\u00b0 52.124 E 4\u00b0 29.523;T1\r\nS 33 52 30 W 151 12 36;T2\r\nz 10,5 o 20.25;T3\r\n");
+            f.Write("a.txt", "N 51\u00b0 52.124 E 4\u00b0 29.523;T1\r\nS 33 52 30 W 151 12 36;T2\r\nz 10,5 o 20.25;T3\r\nN -33\u00b0 52.500 E -151\u00b0 12.600;T4\r\n");
 
             f.Run("out.csv", "a.txt");
 
-            Assert.Equal("4.492050,51.868733,\"T1\"\n-151.210000,-33.875000,\"T2\"\n20.250000,-10.500000,\"T3\"\n", f.Read("out.csv"));
+            Assert.Equal("4.492050,51.868733,\"T1\"\n-151.210000,-33.875000,\"T2\"\n20.250000,-10.500000,\"T3\"\n-151.210000,-33.875000,\"T4\"\n", f.Read("out.csv"));
         }
 
         [Fact]
