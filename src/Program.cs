@@ -3170,9 +3170,10 @@ namespace WptConvert
               }
               else
               {
-                  if ((i == outfiles) && ((MyWorkMode == WorkMode.NZ_COORD) || (MyWorkMode == WorkMode.EW_COORD)))
+                  if ((i == outfiles) && ((MyWorkMode == WorkMode.NZ_COORD) || (MyWorkMode == WorkMode.EW_COORD)) && double.TryParse(infiles[i].Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _))
                   {
-                      // Threshold for N/S and E/W processing
+                      // Threshold for N/S and E/W processing, when the argument after the outputs
+                      // is a number; otherwise it is the first input and SplitCoord stays 0
                       SplitCoord = ToDouble( infiles[i] );
                   }
                   else

@@ -257,6 +257,10 @@ namespace WptConvert.Tests
             f.Run("/EW", "e.csv", "w.csv", "4.5", "a.csv");
             Assert.Equal(new[] { "A" }, f.Names("e.csv"));
             Assert.Equal(new[] { "B", "C" }, f.Names("w.csv"));
+
+            // Without a threshold the split falls at 0 and the first file is still read.
+            f.Run("/NS", "n0.csv", "s0.csv", "a.csv");
+            Assert.Equal(new[] { "A", "B", "C" }, f.Names("n0.csv"));
         }
 
         [Fact]
