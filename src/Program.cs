@@ -1741,8 +1741,7 @@ namespace WptConvert
                 string[] array = new string[100];
 
                 // Expected layout is longitude, latitude, "name", "comment", as ExportCsv writes
-                // it. The name loses its surrounding quotes below, while the comment keeps its
-                // quote characters.
+                // it. The name and the comment lose their surrounding quotes below.
                 num = SplitCsv(wpt, ref array, ',');
                 if (num > 2)
                 {
@@ -1758,6 +1757,13 @@ namespace WptConvert
                 if ((len >= 2) && (Name[0] == '"') && (Name[len-1] == '"'))
                 {
                     Name = Name.Substring(1, len-2);
+                }
+
+                // A line ending in ',' leaves the comment null.
+                len = (Comment == null) ? 0 : Comment.Length;
+                if ((len >= 2) && (Comment[0] == '"') && (Comment[len-1] == '"'))
+                {
+                    Comment = Comment.Substring(1, len-2);
                 }
 
                 // The two fields are swapped so ParseCoords sees latitude first:

@@ -97,8 +97,12 @@ namespace WptConvert.Tests
             f.Run("out.gpx", "a.csv");
 
             string gpx = f.Read("out.gpx");
-            Assert.Contains("<wpt lat=\"51.688170000\" lon=\"4.492050000\">\n    <name>W1</name>\n    <desc>\"A, comment\"</desc>", gpx);
+            Assert.Contains("<wpt lat=\"51.688170000\" lon=\"4.492050000\">\n    <name>W1</name>\n    <desc>A, comment</desc>", gpx);
             Assert.Contains("<wpt lat=\"-52.200000000\" lon=\"-5.100000000\">\n    <name>W2</name>\n  </wpt>", gpx);
+
+            // Written back to CSV, the comment keeps its text unchanged.
+            f.Run("out.csv", "a.csv");
+            Assert.Equal("4.492050,51.688170,\"W1\",\"A, comment\"\n-5.100000,-52.200000,\"W2\"\n", f.Read("out.csv"));
         }
 
         [Fact]
@@ -121,7 +125,7 @@ namespace WptConvert.Tests
             string all = f.Read("all.gpx");
             Assert.Contains("<bounds minlat=\"51.868730000\" minlon=\"4.492050000\" maxlat=\"52.200000000\" maxlon=\"5.100000000\" />", all);
             Assert.Contains("<groundspeak:long_description>Long</groundspeak:long_description>", all);
-            Assert.Contains("<wpt lat=\"52.200000000\" lon=\"5.100000000\">\n    <name>W2</name>\n    <desc>\"c\"</desc>", all);
+            Assert.Contains("<wpt lat=\"52.200000000\" lon=\"5.100000000\">\n    <name>W2</name>\n    <desc>c</desc>", all);
 
             f.Run("/G=RG", "rg.gpx", "a.gpx");
             string reduced = f.Read("rg.gpx");
@@ -146,7 +150,7 @@ namespace WptConvert.Tests
             f.Run("out.loc", "a.csv", "b.loc");
 
             string loc = f.Read("out.loc");
-            Assert.Contains("<name id=\"W2\">\"c\"</name>\n    <coord lat=\"52.200000000\" lon=\"5.100000000\">", loc);
+            Assert.Contains("<name id=\"W2\">c</name>\n    <coord lat=\"52.200000000\" lon=\"5.100000000\">", loc);
             Assert.Contains("<name id=\"W3\">W3</name>", loc);
             Assert.Contains("<name id=\"GC2\"><![CDATA[Loc cache]]></name>\n    <coord lat=\"52.1\" lon=\"5.2\" />\n    <type>Multi-cache</type>", loc);
         }
