@@ -1662,55 +1662,67 @@ namespace WptConvert
             double fv, fh;
             string outstr;
 
-            while (strm1.Position < strm1.Length)
+            // A record cut short makes a read throw; the file is then closed and reported like
+            // an unreadable GPX or LOC file.
+            try
             {
-                // Read record-ID
-                strname[0] = rdr.ReadByte();
-                switch (strname[0])
+                while (strm1.Position < strm1.Length)
                 {
-                    case 0: // POI Type
-                        countrec = rdr.ReadInt32();
-                        // Skip the rest of the record: its length minus the type byte and the
-                        // length field.
-                        rdr.ReadBytes((int)(countrec - (1 + 4)));
-                        break;
-                    case 1: // Ignore facility
-                        rdr.ReadBytes(5 * 4);
-                        break;
-                    case 2: // POI Point
-                        countrec = rdr.ReadInt32();
-                        // Point records store longitude first, then latitude, both in 1/100000
-                        // degree: 449205 and 5168817 give 4.49205 and 51.68817. That is why h goes
-                        // to north and v to east.
-                        v = rdr.ReadInt32();
-                        h = rdr.ReadInt32();
-                        fv = (double)h / 100000.0f;
-                        fh = (double)v / 100000.0f;
-                        // The name fills the rest of the record (length minus type, length and two
-                        // coordinates). It ends in a NUL that is trimmed below.
-                        strname = rdr.ReadBytes((int)(countrec - (1 + 4 + 4 + 4)));
-                        // Convert ansi to string
-                        Encoding winEncoding = Encoding.GetEncoding(1252);
-                        Char[] winchars = new Char[winEncoding.GetCharCount(strname, 0, strname.Length)];
-                        winEncoding.GetChars(strname, 0, strname.Length, winchars, 0);
-                        outstr = new string(winchars);
-                        outstr = outstr.TrimEnd( '\0' );
-                        if (!AddWaypoint(outstr, fv, fh, "", null, InputType.OV2))
-                        {
+                    // Read record-ID
+                    strname[0] = rdr.ReadByte();
+                    switch (strname[0])
+                    {
+                        case 0: // POI Type
+                            countrec = rdr.ReadInt32();
+                            // Skip the rest of the record: its length minus the type byte and the
+                            // length field.
+                            rdr.ReadBytes((int)(countrec - (1 + 4)));
+                            break;
+                        case 1: // Ignore facility
+                            rdr.ReadBytes(5 * 4);
+                            break;
+                        case 2: // POI Point
+                            countrec = rdr.ReadInt32();
+                            // Point records store longitude first, then latitude, both in 1/100000
+                            // degree: 449205 and 5168817 give 4.49205 and 51.68817. That is why h goes
+                            // to north and v to east.
+                            v = rdr.ReadInt32();
+                            h = rdr.ReadInt32();
+                            fv = (double)h / 100000.0f;
+                            fh = (double)v / 100000.0f;
+                            // The name fills the rest of the record (length minus type, length and two
+                            // coordinates). It ends in a NUL that is trimmed below.
+                            strname = rdr.ReadBytes((int)(countrec - (1 + 4 + 4 + 4)));
+                            // Convert ansi to string
+                            Encoding winEncoding = Encoding.GetEncoding(1252);
+                            Char[] winchars = new Char[winEncoding.GetCharCount(strname, 0, strname.Length)];
+                            winEncoding.GetChars(strname, 0, strname.Length, winchars, 0);
+                            outstr = new string(winchars);
+                            outstr = outstr.TrimEnd( '\0' );
+                            if (!AddWaypoint(outstr, fv, fh, "", null, InputType.OV2))
+                            {
+                                rdr.Close();
+                                strm1.Close();
+                                ErrorStr = string.Format("Error adding waypoint");
+                                return (false);
+                            }
+                            break;
+                        case 3: // File end
+                            break;
+                        default:
                             rdr.Close();
                             strm1.Close();
-                            ErrorStr = string.Format("Error adding waypoint");
+                            ErrorStr = string.Format("Invalid file");
                             return (false);
-                        }
-                        break;
-                    case 3: // File end
-                        break;
-                    default:
-                        rdr.Close();
-                        strm1.Close();
-                        ErrorStr = string.Format("Invalid file");
-                        return (false);
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                rdr.Close();
+                strm1.Close();
+                ErrorStr = string.Format("Error loading file ({0})", ex.Message);
+                return (false);
             }
 
             rdr.Close();
