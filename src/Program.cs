@@ -1736,7 +1736,7 @@ namespace WptConvert
             string wpt, Name, Comment;
             double NorthVal, EastVal;
 
-            FileStream strm1 = new FileStream(Filename, FileMode.Open);
+            FileStream strm1 = new FileStream(Filename, FileMode.Open, FileAccess.Read);
             // Lines are read as Windows-1252, the code page ExportCsv writes.
             StreamReader file = new StreamReader(strm1, System.Text.Encoding.GetEncoding( 1252 ));
 
@@ -1802,7 +1802,7 @@ namespace WptConvert
             string wpt, Name, Comment;
             double NorthVal, EastVal;
 
-            FileStream strm1 = new FileStream(Filename, FileMode.Open);
+            FileStream strm1 = new FileStream(Filename, FileMode.Open, FileAccess.Read);
             StreamReader file = new StreamReader(strm1, System.Text.Encoding.GetEncoding( 1252 ));
 
             while (file.Peek() >= 0)
