@@ -1799,7 +1799,7 @@ namespace WptConvert
 
         private static bool ImportTxt(string Filename)
         {
-            string wpt, Name, Comment;
+            string wpt, Coords, Name;
             double NorthVal, EastVal;
 
             FileStream strm1 = new FileStream(Filename, FileMode.Open, FileAccess.Read);
@@ -1808,28 +1808,26 @@ namespace WptConvert
             while (file.Peek() >= 0)
             {
                 wpt = file.ReadLine();
-                Comment = "";
                 Name = "";
+                Coords = "";
                 NorthVal = 0.0;
                 EastVal = 0.0;
 
-                // Each line is "coordinates;name", the form ExportTxt writes. The local names are
-                // crossed: Name holds the coordinate text and Comment holds the waypoint name,
-                // which is what goes to AddWaypoint as the name. The name keeps the space that
-                // follows ';', and any further ';' cuts it short.
+                // Each line is "coordinates;name", the form ExportTxt writes. The name keeps the
+                // space that follows ';', and any further ';' cuts it short.
                 string[] lArr = wpt.Split(';');
                 if (lArr.Length > 0)
                 {
-                    Name = lArr[0];
+                    Coords = lArr[0];
                 }
 
                 if (lArr.Length > 1)
                 {
-                    Comment = lArr[1];
+                    Name = lArr[1];
                 }
-                ParseCoords(Name, ref NorthVal, ref EastVal);
+                ParseCoords(Coords, ref NorthVal, ref EastVal);
 
-                if (!AddWaypoint(Comment, NorthVal, EastVal, "", null, InputType.TXT))
+                if (!AddWaypoint(Name, NorthVal, EastVal, "", null, InputType.TXT))
                 {
                     file.Close();
                     strm1.Close();
