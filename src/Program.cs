@@ -1658,8 +1658,8 @@ namespace WptConvert
             BinaryReader rdr = new BinaryReader(strm1);
             byte[] strname = new byte[1024];
             long countrec;
-            long v, h;
-            double fv, fh;
+            long lon, lat;
+            double NorthVal, EastVal;
             string outstr;
 
             // A record cut short makes a read throw; the file is then closed and reported like
@@ -1684,12 +1684,11 @@ namespace WptConvert
                         case 2: // POI Point
                             countrec = rdr.ReadInt32();
                             // Point records store longitude first, then latitude, both in 1/100000
-                            // degree: 449205 and 5168817 give 4.49205 and 51.68817. That is why h goes
-                            // to north and v to east.
-                            v = rdr.ReadInt32();
-                            h = rdr.ReadInt32();
-                            fv = (double)h / 100000.0f;
-                            fh = (double)v / 100000.0f;
+                            // degree: 449205 and 5168817 give 4.49205 and 51.68817.
+                            lon = rdr.ReadInt32();
+                            lat = rdr.ReadInt32();
+                            NorthVal = lat / 100000.0;
+                            EastVal = lon / 100000.0;
                             // The name fills the rest of the record (length minus type, length and two
                             // coordinates). It ends in a NUL that is trimmed below.
                             strname = rdr.ReadBytes((int)(countrec - (1 + 4 + 4 + 4)));
@@ -1699,7 +1698,7 @@ namespace WptConvert
                             winEncoding.GetChars(strname, 0, strname.Length, winchars, 0);
                             outstr = new string(winchars);
                             outstr = outstr.TrimEnd( '\0' );
-                            if (!AddWaypoint(outstr, fv, fh, "", null, InputType.OV2))
+                            if (!AddWaypoint(outstr, NorthVal, EastVal, "", null, InputType.OV2))
                             {
                                 rdr.Close();
                                 strm1.Close();
