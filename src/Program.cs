@@ -840,8 +840,7 @@ namespace WptConvert
         /// Collects the export fields of a waypoint into the ref arguments. All of them are reset
         /// first, so values from the previous waypoint never leak through. Only GPX and LOC carry
         /// XML; for OV2, CSV and TXT every field stays empty and only the found-list check below
-        /// applies. The second ref slot receives &lt;cmt&gt;, and ExportGpx, ExportLoc and
-        /// ExportCsv pass their Name variable there.
+        /// applies. The second ref slot receives &lt;cmt&gt;.
         /// </summary>
         private static void GetInfoFromXml(Waypoint Wpt, ref string Desc, ref string Cmt, ref WpType Type, ref string Sym, ref string UrlName, ref string Url, ref bool Found, ref bool Disabled, ref string Size)
         {
@@ -1855,7 +1854,7 @@ namespace WptConvert
             double minY = 200;
             double maxY = -200;
 
-            string Name = "";
+            string Cmt = "";
             string Desc = "";
             string Url = "";
             string UrlName = "";
@@ -1934,7 +1933,7 @@ namespace WptConvert
                                 if (FilterNotFound)
                                 {
                                     // Get 'found' and 'disabled' info
-                                    GetInfoFromXml(point, ref Desc, ref Name, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
+                                    GetInfoFromXml(point, ref Desc, ref Cmt, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
                                     if (Found)
                                     {
                                         // Leaves the mode switch and skips the append below.
@@ -1947,7 +1946,7 @@ namespace WptConvert
                                 break;
                             case GpxInfoMode.GPXINFO_REDUCED:
                                 // Get 'found' and 'disabled' info
-                                GetInfoFromXml(point, ref Desc, ref Name, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
+                                GetInfoFromXml(point, ref Desc, ref Cmt, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
                                 // Empties descriptions, logs and travel bugs but keeps their tags.
                                 // RemoveAll works on the stored source node, so the waypoint in
                                 // the list stays reduced after this export.
@@ -2001,7 +2000,7 @@ namespace WptConvert
                                 break;
                             case GpxInfoMode.GPXINFO_REDUCED2:
                                 // Get 'found' and 'disabled' info
-                                GetInfoFromXml(point, ref Desc, ref Name, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
+                                GetInfoFromXml(point, ref Desc, ref Cmt, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
                                 if (!FilterNotFound || !Found)
                                 {
                                     // Folds size and hint into <desc>, then removes the whole
@@ -2075,7 +2074,7 @@ namespace WptConvert
                                 if (FilterNotFound)
                                 {
                                     // Get 'found' and 'disabled' info
-                                    GetInfoFromXml(point, ref Desc, ref Name, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
+                                    GetInfoFromXml(point, ref Desc, ref Cmt, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
                                     if (Found)
                                     {
                                         break;
@@ -2095,7 +2094,7 @@ namespace WptConvert
                         break;
                     case InputType.LOC:
                         // Get 'found' and 'disabled' info
-                        GetInfoFromXml(point, ref Desc, ref Name, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
+                        GetInfoFromXml(point, ref Desc, ref Cmt, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
                         if (!FilterNotFound || !Found)
                         {
                            // LOC waypoints are rebuilt as GPX: name, optional desc, url only when
@@ -2278,7 +2277,7 @@ namespace WptConvert
             XmlElement node2;
             Waypoint point;
 
-            string Name = "";
+            string Cmt = "";
             string Desc = "";
             string Url = "";
             string UrlName = "";
@@ -2308,7 +2307,7 @@ namespace WptConvert
                 {
                     case InputType.GPX:
                        // Get 'found' and 'disabled' info
-                       GetInfoFromXml(point, ref Desc, ref Name, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
+                       GetInfoFromXml(point, ref Desc, ref Cmt, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
                        if (!FilterNotFound || !Found)
                        {
                           // The <name> text is the GPX description and its id attribute the
@@ -2404,7 +2403,7 @@ namespace WptConvert
                         // Get 'found' and 'disabled' info
                         if (FilterNotFound)
                         {
-                            GetInfoFromXml(point, ref Desc, ref Name, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
+                            GetInfoFromXml(point, ref Desc, ref Cmt, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
                             if (Found)
                             {
                                 break;
@@ -2624,7 +2623,7 @@ namespace WptConvert
             Waypoint point;
             string wpt;
 
-            string Name = "";
+            string Cmt = "";
             string Desc = "";
             string Url = "";
             string UrlName = "";
@@ -2648,9 +2647,8 @@ namespace WptConvert
 
                 Comment = "";
                 // Called for every input type, so the found lists filter OV2, CSV and TXT
-                // waypoints too. Name receives the GPX <cmt> here, which the CMT and DESCCMT modes
-                // use.
-                GetInfoFromXml(point, ref Desc, ref Name, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
+                // waypoints too. Cmt receives the GPX <cmt>, which the CMT and DESCCMT modes use.
+                GetInfoFromXml(point, ref Desc, ref Cmt, ref Type, ref Sym, ref UrlName, ref Url, ref Found, ref Disabled, ref Size);
 
                 switch (point.Type)
                 {
@@ -2668,10 +2666,10 @@ namespace WptConvert
                                 Comment = UrlName;
                                 break;
                             case CsvCommentMode.CMT:
-                                Comment = Name;
+                                Comment = Cmt;
                                 break;
                             case CsvCommentMode.DESCCMT:
-                                Comment = Desc + "\r\n" + Name;
+                                Comment = Desc + "\r\n" + Cmt;
                                 break;
                             // Size on the first line, hint on the next; either may be missing.
                             case CsvCommentMode.INFO:
