@@ -3213,14 +3213,14 @@ namespace WptConvert
 
 
            // Import lists
-           foreach (string test in verwerk)
+           foreach (string pattern in verwerk)
            {
               // Wildcards are removed only to find the directory; the name part, wildcards
               // included, is the search pattern. The format comes from the pattern's extension,
               // not from each matched file.
-              curstr = test.Replace("*", "");
+              curstr = pattern.Replace("*", "");
               string path = Path.GetDirectoryName(Path.GetFullPath(curstr));
-              string filename = Path.GetFileName(test);
+              string filename = Path.GetFileName(pattern);
 
               // Get all files matching filename in curstr
               foreach (string found in Directory.GetFiles(path, filename))
@@ -3231,25 +3231,25 @@ namespace WptConvert
                  Replaced = 0;
 
                  ErrorStr = "";
-                 if (Path.GetExtension(test).ToLower() == ".gpx")
+                 if (Path.GetExtension(pattern).ToLower() == ".gpx")
                  {
                     // Return values are not checked; a failure shows only through ErrorStr in the
                     // report.
                     ImportGpx( found );
                  }
-                 else if (Path.GetExtension(test).ToLower() == ".loc")
+                 else if (Path.GetExtension(pattern).ToLower() == ".loc")
                  {
                     ImportLoc(found);
                  }
-                 else if (Path.GetExtension(test).ToLower() == ".ov2")
+                 else if (Path.GetExtension(pattern).ToLower() == ".ov2")
                  {
                     ImportOv2( found );
                  }
-                 else if (Path.GetExtension(test).ToLower() == ".csv")
+                 else if (Path.GetExtension(pattern).ToLower() == ".csv")
                  {
                     ImportCsv( found );
                  }
-                 else if (Path.GetExtension(test).ToLower() == ".txt")
+                 else if (Path.GetExtension(pattern).ToLower() == ".txt")
                  {
                     ImportTxt( found );
                  }
@@ -3279,7 +3279,7 @@ namespace WptConvert
                          string full = " ";
                          // For patterns not containing "wpts", a file with more than 980 waypoints
                          // is flagged with "!". Count includes rejected duplicates.
-                         if (!test.Contains("wpts"))
+                         if (!pattern.Contains("wpts"))
                          {
                              // Waypoints not yet merged
                              if (Count > 980)
