@@ -383,7 +383,7 @@ namespace WptConvert
             double d;
             int mi, se;
 
-            degree = (int)vloer(val);
+            degree = vloer(val);
             d = Math.Abs(val - degree);
             d = RoundFp(d * 60.0, 3);
             // Rounding can reach a full 60 minutes. For example, 51.999995 gives 59.9997, which
@@ -2552,7 +2552,7 @@ namespace WptConvert
             BinaryWriter wtr = new BinaryWriter(strm1);
 
             wtr.Write((byte)(1));   // Recordtype 1
-            wtr.Write((int)(sizerecs));   // Recordlength 21 + total length of strings
+            wtr.Write(sizerecs);   // Recordlength 21 + total length of strings
             // Bounds in 1/100000 degree, rounded by adding 0.5 before the int cast truncates:
             // 4.49205 gives 449205. The order is east max, north max, east min, north min. An
             // empty list writes the 200 and -200 sentinels scaled.
@@ -2605,7 +2605,7 @@ namespace WptConvert
                 // length of 16.
                 sizerecs = 14 + strname.Length - 1;
                 wtr.Write((byte)(2));   // Recordtype 2
-                wtr.Write((int)(sizerecs));   // Recordlength
+                wtr.Write(sizerecs);   // Recordlength
                 // East before north, the order ImportOv2 reads back.
                 wtr.Write((int)((point.EastVal * 100000.0) + 0.5));
                 wtr.Write((int)((point.NorthVal * 100000.0) + 0.5));
@@ -2940,10 +2940,10 @@ namespace WptConvert
             // Starttime
             DateTime dtm;
             dtm = DateTime.Now;
-            // Ticks are 100 ns units; the report below divides by 10,000,000 for whole seconds.
+            // Ticks are 100 ns units; the report below divides by TimeSpan.TicksPerSecond.
             long ticksstart = dtm.Ticks;
 
-            // Reset number of expecter outfiles
+            // Reset number of expected outfiles
             int outfiles = 1;
 
             // Initialize output lists
@@ -2965,7 +2965,7 @@ namespace WptConvert
             System.Collections.Specialized.StringCollection outfils = new System.Collections.Specialized.StringCollection();
 
             // Assume all parameters are file names (and not options)
-            // When option is found, use it's value instead
+            // When option is found, use its value instead
             for (int i = 0; i < args.Length; i++)
             {
                 // Arguments starting with '/' are options of the form /KEY or /KEY=VALUE. Both
@@ -3346,7 +3346,7 @@ namespace WptConvert
             if (ShowTime)
             {
                 // Integer division: a run under one second prints 0.
-                Console.WriteLine("Elapsed {0} seconds\r\n", ((ticksEnd - ticksstart) / 10000000));
+                Console.WriteLine("Elapsed {0} seconds\r\n", ((ticksEnd - ticksstart) / TimeSpan.TicksPerSecond));
             }
 
         }
