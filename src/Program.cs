@@ -130,11 +130,11 @@ namespace WptConvert
         private static double SplitCoord = 0;
 
         // Haringvliet bounds
-        private static double N1 = 51.86873; private static double E1 = 3.99067;
         /// <summary>
         /// Border points as latitude N and longitude E in decimal degrees, ordered west to east;
         /// the border test in AddWaypoint relies on E1 &lt; E2 &lt; E3.
         /// </summary>
+        private static double N1 = 51.86873; private static double E1 = 3.99067;
         private static double N2 = 51.68817; private static double E2 = 4.49205;
         private static double N3 = 51.78038; private static double E3 = 4.96178;
         /// <summary>
@@ -416,33 +416,33 @@ namespace WptConvert
 
         // State
         // Statemachine
+        /// <summary>
+        /// Scanner state: idle between numbers or inside one.
+        /// </summary>
         private enum STATE1
         {
-           /// <summary>
-           /// Scanner state: idle between numbers or inside one.
-           /// </summary>
            STATE1_IDLE,
            STATE1_NUMERIC,
            STATE1_FINISHED
         } ;
 
         // Statemachine
+        /// <summary>
+        /// Which component the next number fills.
+        /// </summary>
         private enum STATE2
         {
-           /// <summary>
-           /// Which component the next number fills.
-           /// </summary>
            STATE2_DEG,
            STATE2_MIN,
            STATE2_SEC
         } ;
 
         // Statemachine
+        /// <summary>
+        /// Which coordinate the components are being collected for.
+        /// </summary>
         private enum STATE3
         {
-           /// <summary>
-           /// Which coordinate the components are being collected for.
-           /// </summary>
            STATE3_NORTH,
            STATE3_EAST
 	    } ;
@@ -1023,11 +1023,11 @@ namespace WptConvert
         }
 
         // Add waypoint list
-        private static ListDictionary LijstjeTrad;
         /// <summary>
         /// What each list holds depends on the work mode. /SPLITW, /NS, /EW and /HV use Trad and
         /// Multi as first and second output whatever the cache type.
         /// </summary>
+        private static ListDictionary LijstjeTrad;
         private static ListDictionary LijstjeMulti;
         private static ListDictionary LijstjeMystery;
         private static ListDictionary LijstjeEarth;
